@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Security.Policy;
 using System.Text;
 using Microsoft.Win32;
+using Org.BouncyCastle.Asn1.X509;
 using Org.BouncyCastle.Crypto;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
@@ -42,7 +43,8 @@ namespace evlaTix.DVBLib.Common
 
 					string publicKey = "MIIBCgKCAQEA3XkQW4DimK/RUw7DwliAJS4oCcF0OTIpKJKc6oLFubaklRsFfLx6iURWcEuyZUZXAnHyBN8KgWLvgLj5FJJOyCgCQgnY8JLxjgZwaqDUf4l9XHjeBNVZhzwOSbP9Sg6i4S8swQ0npjcNXhvDWQtO7NlRJaKyTcJLBpWaef+q8SY/zTBTsbJ9cLM6Qcs7LVZiqYifRPpZ7AazeXhMYAI0APXI8myIh5ogYvTEfhTsZMst2vSgdshlqFscdYq0VaWcOQRPQ/brEItGVHDRKjn9ttTxVKFlLPWAkCKHBGIU8niGET9zej9NzamehF4D02d5izn/JIECH8I2tFURPmn7vwIDAQAB";
 
-                    RsaKeyParameters key = PublicKeyFactory.CreateKey(Convert.FromBase64String(publicKey)) as RsaKeyParameters;
+                    RsaPublicKeyStructure rsaKey = RsaPublicKeyStructure.GetInstance(Convert.FromBase64String(publicKey));
+                    RsaKeyParameters key = new RsaKeyParameters(false, rsaKey.Modulus, rsaKey.PublicExponent);
 
                     byte[] signature = Convert.FromBase64String(license);
 					byte[] data = System.Text.Encoding.ASCII.GetBytes(GetUniqueID(paypalid,productkey));
