@@ -82,12 +82,14 @@ namespace evlaTix.DVBLib.Tests
                     using (var example = StartMono("Example.exe", "--activate buyer@example.com KEY-1", "http://127.0.0.1:" + port))
                     {
                         Assert.Equal(expected, example.StandardOutput.ReadToEnd().Trim());
+                        example.WaitForExit();
                     }
                 }
                 finally
                 {
                     if (!server.HasExited)
                         server.Kill();
+                    server.WaitForExit();
                 }
             }
         }
