@@ -71,7 +71,7 @@ namespace evlaTix.DVBLib.TransportStream
 
         public List<Descriptor> SDescriptors;
         public List<ElementaryStreamRecord> ESRecords;
-        public ushort CRC32;
+        public uint CRC32;
     }
 
     /// <summary>
